@@ -11,6 +11,16 @@
 <body>
     <form id="form1" runat="server">
         <div>
+            <label>Email</label>
+            <asp:TextBox ID="tbEmail" runat="server"></asp:TextBox>
+            <asp:Button ID="btnValidateEmail" runat="server" Text="Validate" OnClick="btnValidateEmail_Click" />
+        </div>
+        <div>
+            <label>Phone</label>
+            <asp:TextBox ID="tbPhone" runat="server"></asp:TextBox>
+            <asp:Button ID="btnValidatePhone" runat="server" Text="Validate" OnClick="btnValidatePhone_Click" />
+        </div>
+        <div>
             <label>Address</label>
             <asp:TextBox ID="tbAddress" runat="server"></asp:TextBox>
         </div>

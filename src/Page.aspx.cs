@@ -2,6 +2,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.Diagnostics;
 using System.Linq;
 using System.Net;
@@ -21,7 +22,7 @@ namespace ExperianIntegration
 
         protected void btnValidateEmail_Click(object sender, EventArgs e)
         {
-            var url = @"https://api.experianmarketingservices.com/sync/queryresult/EmailValidate/1.0/";
+            var url = ConfigurationManager.AppSettings["ExperianUrl"] + @"sync/queryresult/EmailValidate/1.0/";
             var body = new
             {
                 inputEmail = tbEmail.Text,
@@ -33,7 +34,7 @@ namespace ExperianIntegration
 
         protected void btnValidatePhone_Click(object sender, EventArgs e)
         {
-            var url = @"https://api.experianmarketingservices.com/sync/queryresult/PhoneValidate/3.0/";
+            var url = ConfigurationManager.AppSettings["ExperianUrl"] + @"sync/queryresult/PhoneValidate/3.0/";
             var body = new
             {
                 PhoneNumber = tbPhone.Text
@@ -44,7 +45,7 @@ namespace ExperianIntegration
         [WebMethod, ScriptMethod(ResponseFormat = ResponseFormat.Json)]
         public static SuggestResult GetAddressSugestions(string request)
         {
-            var urlFormatted = @"https://api.edq.com/capture/address/v2/search?country=AUS&query={0}&take=7";
+            var urlFormatted = ConfigurationManager.AppSettings["EdqUrl"] + @"capture/address/v2/search?country=AUS&query={0}&take=7";
             if (string.IsNullOrWhiteSpace(request))
             {
                 return null;
@@ -97,7 +98,7 @@ namespace ExperianIntegration
 
         private static bool IsAddressServiceLink(string link)
         {
-            var serviceBase = new Uri(@"https://api.edq.com/capture/address/v2/");
+            var serviceBase = new Uri(ConfigurationManager.AppSettings["EdqUrl"] + @"capture/address/v2/");
             Uri uri;
             return Uri.TryCreate(link, UriKind.Absolute, out uri)
                 && uri.Scheme == serviceBase.Scheme
