@@ -10,6 +10,7 @@
 
 <body>
     <form id="form1" runat="server">
+        <asp:ScriptManager runat="server" EnablePageMethods="true" />
         <div>
             <label>Email</label>
             <asp:TextBox ID="tbEmail" runat="server"></asp:TextBox>
@@ -23,9 +24,31 @@
         <div>
             <label>Address</label>
             <asp:TextBox ID="tbAddress" runat="server"></asp:TextBox>
+            <select id="suggestions" size="7"></select>
         </div>
         <asp:TextBox ID="tbOutput" runat="server" Height="199px" TextMode="MultiLine" Width="415px"></asp:TextBox>
         <asp:TextBox ID="tbResponseTime" runat="server"></asp:TextBox>
     </form>
+    <script>
+        var address = document.getElementById('tbAddress'), list = document.getElementById('suggestions');
+        var output = document.getElementById('tbOutput'), responseTime = document.getElementById('tbResponseTime');
+        function failed(error) { output.value = error.get_message(); }
+        address.oninput = function () {
+            PageMethods.GetAddressSugestions(address.value, function (result, text) {
+                if (text !== address.value) return; // an answer to an older text
+                list.options.length = 0;
+                if (!result) return;
+                result.Results.forEach(function (r) { list.add(new Option(r.Suggestion, r.Link)); });
+                output.value = result.Response;
+                responseTime.value = result.Elapsed;
+            }, failed, address.value);
+        };
+        list.onchange = function () {
+            PageMethods.GetAddressByLink(list.value, function (result) {
+                output.value = result.Properties.map(function (p) { return p.Key + ': ' + p.Value; }).join('\n');
+                responseTime.value = result.Elapsed;
+            }, failed);
+        };
+    </script>
 </body>
 </html>

@@ -1,8 +1,16 @@
 #!/usr/bin/env python3
-"""Stand-in for Experian's services (EmailValidate, PhoneValidate), answering on localhost
-for the page's settings in src/Web.config. Usage: python3 stubs/experian.py [port]"""
+"""Stand-in for Experian's services (EmailValidate, PhoneValidate, address search),
+answering on localhost for the page's settings in src/Web.config. Usage: python3 stubs/experian.py [port]"""
 import json, re, sys
 from http.server import BaseHTTPRequestHandler, ThreadingHTTPServer
+from urllib.parse import parse_qs, urlsplit
+
+ADDRESSES = [("10", "Smith Street", "Fitzroy", "VIC", "3065"),
+             ("42", "Smith Street", "Darwin City", "NT", "0800"),
+             ("25", "George Street", "Sydney", "NSW", "2000"),
+             ("1", "Queen Street", "Brisbane City", "QLD", "4000"),
+             ("100", "King William Street", "Adelaide", "SA", "5000"),
+             ("8", "Hay Street", "Perth", "WA", "6000")]
 
 
 def validate_email(body):
@@ -18,12 +26,37 @@ def validate_phone(body):
     return {"PhoneNumber": digits, "Certainty": "verified" if ok else "invalid"}
 
 
+def search(host, query):
+    words = query.get("query", [""])[0].lower().split() or [""]
+    results = []
+    for i, address in enumerate(ADDRESSES):
+        text = "{} {}, {} {} {}".format(*address)
+        if all(word in text.lower() for word in words):
+            start = text.lower().index(words[0])
+            results.append({"suggestion": text, "matched": [start, start + len(words[0])],
+                            "format": f"http://{host}/capture/address/v2/format?country=AUS&id={i}"})
+    results = results[:int(query.get("take", ["7"])[0])]
+    return {"count": len(results), "results": results}
+
+
+def format_address(host, query):
+    i = query.get("id", [""])[0]
+    if not i.isdigit() or int(i) >= len(ADDRESSES):
+        return None
+    number, street, locality, state, postcode = ADDRESSES[int(i)]
+    return {"address": [{"addressLine1": f"{number} {street}"}, {"locality": locality}, {"province": state},
+                        {"postalCode": postcode}, {"country": "AUSTRALIA"}],
+            "components": [{"streetNumber": number}, {"street": street}, {"locality": locality},
+                           {"stateCode": state}, {"postalCode": postcode}]}
+
+
+GETS = {"/capture/address/v2/search": search, "/capture/address/v2/format": format_address}
 POSTS = {"/sync/queryresult/EmailValidate/1.0/": validate_email,
          "/sync/queryresult/PhoneValidate/3.0/": validate_phone}
 
 
 class Handler(BaseHTTPRequestHandler):
-    def answer(self, status, data=None):
+    def answer(self, status, data):
         payload = json.dumps(data).encode()
         self.send_response(status)
         self.send_header("Content-Type", "application/json")
@@ -31,14 +64,21 @@ class Handler(BaseHTTPRequestHandler):
         self.end_headers()
         self.wfile.write(payload)
 
+    def route(self, service, *args):
+        if not self.headers.get("Auth-Token"):
+            return self.answer(401, {"error": "Auth-Token required"})
+        data = service(*args) if service else None
+        if data is None:
+            return self.answer(404, {"error": "not found"})
+        self.answer(200, data)
+
+    def do_GET(self):
+        url = urlsplit(self.path)
+        self.route(GETS.get(url.path), self.headers.get("Host"), parse_qs(url.query))
+
     def do_POST(self):
         body = json.loads(self.rfile.read(int(self.headers.get("Content-Length") or 0)) or "{}")
-        if not self.headers.get("Auth-Token"):
-            self.answer(401, {"error": "Auth-Token required"})
-        elif self.path in POSTS:
-            self.answer(200, POSTS[self.path](body))
-        else:
-            self.answer(404, {"error": "not found"})
+        self.route(POSTS.get(self.path), body)
 
 
 if __name__ == "__main__":

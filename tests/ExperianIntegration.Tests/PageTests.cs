@@ -1,4 +1,5 @@
 using System.Net;
+using System.Net.Http.Json;
 using System.Text.Json;
 using System.Text.RegularExpressions;
 using Xunit;
@@ -27,6 +28,14 @@ namespace ExperianIntegration.Tests
             return JsonDocument.Parse(Decoded(html, "id=\"tbOutput\"[^>]*>(.*?)</textarea>")).RootElement;
         }
 
+        // Calls a page method as the page's script does; gives its result.
+        static async Task<JsonElement> CallPageMethod(string method, string parameter, string value)
+        {
+            var body = JsonContent.Create(new Dictionary<string, string> { [parameter] = value });
+            var response = await Client.PostAsync("Page.aspx/" + method, body);
+            return JsonDocument.Parse(await response.Content.ReadAsStringAsync()).RootElement.GetProperty("d");
+        }
+
         [Fact]
         public async Task ValidateEmailShowsTheServiceAnswer()
         {
@@ -41,6 +50,39 @@ namespace ExperianIntegration.Tests
             var answer = await Validate("tbPhone", "btnValidatePhone", "+61 (2) 9876-5432");
             Assert.Equal("+61298765432", answer.GetProperty("PhoneNumber").GetString());
             Assert.Equal("verified", answer.GetProperty("Certainty").GetString());
+        }
+
+        [Fact]
+        public async Task TypingAnAddressListsSuggestions()
+        {
+            var result = await CallPageMethod("GetAddressSugestions", "request", "smith fitz");
+            var suggestion = Assert.Single(result.GetProperty("Results").EnumerateArray());
+            Assert.Equal("10 Smith Street, Fitzroy VIC 3065", suggestion.GetProperty("Suggestion").GetString());
+            Assert.StartsWith("http://localhost:8081/capture/address/v2/format?", suggestion.GetProperty("Link").GetString());
+            Assert.Contains("Fitzroy", result.GetProperty("Response").GetString());
+            Assert.True(result.GetProperty("Elapsed").GetDouble() > 0);
+        }
+
+        [Fact]
+        public async Task PickingASuggestionShowsTheFormattedAddress()
+        {
+            var suggestions = await CallPageMethod("GetAddressSugestions", "request", "hay perth");
+            var link = suggestions.GetProperty("Results")[0].GetProperty("Link").GetString();
+            var result = await CallPageMethod("GetAddressByLink", "link", link);
+            var lines = result.GetProperty("Properties").EnumerateArray()
+                .Select(p => p.GetProperty("Key").GetString() + ": " + p.GetProperty("Value").GetString());
+            Assert.Contains("addressLine1: 8 Hay Street", lines);
+            Assert.Contains("postalCode: 6000", lines);
+            Assert.True(result.GetProperty("Elapsed").GetDouble() > 0);
+        }
+
+        [Fact]
+        public async Task EmptyQueryAndLinkOutsideTheAddressServiceGiveNull()
+        {
+            var empty = await CallPageMethod("GetAddressSugestions", "request", " ");
+            var otherHost = await CallPageMethod("GetAddressByLink", "link", "http://127.0.0.1:8081/capture/address/v2/format?country=AUS&id=0");
+            Assert.Equal(JsonValueKind.Null, empty.ValueKind);
+            Assert.Equal(JsonValueKind.Null, otherHost.ValueKind);
         }
     }
 }
