@@ -31,8 +31,9 @@ def search(host, query):
     results = []
     for i, address in enumerate(ADDRESSES):
         text = "{} {}, {} {} {}".format(*address)
-        if all(word in text.lower() for word in words):
-            start = text.lower().index(words[0])
+        lowered = text.lower()
+        if all(word in lowered for word in words):
+            start = lowered.index(words[0])
             results.append({"suggestion": text, "matched": [start, start + len(words[0])],
                             "format": f"http://{host}/capture/address/v2/format?country=AUS&id={i}"})
     results = results[:int(query.get("take", ["7"])[0])]
