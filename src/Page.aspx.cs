@@ -78,8 +78,6 @@ namespace ExperianIntegration
 
             var formatted = new FormattedAddressResult();
 
-            var m = result.Address.Join(result.Components, x => x, x => x, (x, y) => x);
-
             var d = new List<object>(result.Address);
             d.AddRange(result.Components);
             formatted.Properties = d.Select(x =>
