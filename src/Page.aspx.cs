@@ -78,15 +78,15 @@ namespace ExperianIntegration
 
             var formatted = new FormattedAddressResult();
 
-            var d = new List<object>(result.Address);
-            d.AddRange(result.Components);
-            formatted.Properties = d.Select(x =>
+            var entries = new List<object>(result.Address);
+            entries.AddRange(result.Components);
+            formatted.Properties = entries.Select(x =>
             {
-                var k = (JValue)((JProperty)((JToken)x).First).Value;
+                var value = (JValue)((JProperty)((JToken)x).First).Value;
                 return new FormattedAddressResult.Property
                 {
-                    Key = ((JToken)k).Path,
-                    Value = k.Value as string
+                    Key = value.Path,
+                    Value = value.Value as string
                 };
             }).ToArray();
             formatted.Elapsed = elapsed;
